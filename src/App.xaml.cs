@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ZalbeNor
+{
+    public partial class App : Application
+    {
+    }
+}
