@@ -88,11 +88,11 @@ namespace ZalbeNor
                 var portnames = SerialPort.GetPortNames();
                 var portDescriptions = searcher.Get().Cast<ManagementBaseObject>().ToList().Select(p => p["Caption"].ToString());
 
-                // Each system port name is paired with the first WMI caption that contains it, for
-                // example "COM3" with "... (COM3)". This is a substring match, so "COM1" also
-                // matches a caption containing "(COM12)". A name with no caption becomes "COM3 -
+                // Each system port name is paired with the first WMI caption that holds it in
+                // brackets, for example "COM3" with "... (COM3)", so "COM1" pairs only with a
+                // caption holding "(COM1)", never "(COM12)". A name with no caption becomes "COM3 -
                 // ", which the identifier filter below drops.
-                var portList = portnames.Select(n => n + " - " + portDescriptions.FirstOrDefault(s => s.Contains(n))).ToList();
+                var portList = portnames.Select(n => n + " - " + portDescriptions.FirstOrDefault(s => s.Contains("(" + n + ")"))).ToList();
 
                 foreach (string item in portList)
                 {
