@@ -151,8 +151,9 @@ namespace ZalbeNor
                     if (error == ErrorState.PortNotOpenedError ||
                         error == ErrorState.USBCommandFailureError)
                     {
-                        // Port has opened but the command did not work.
-                        ComPortStatusTextBox.Background = Brushes.LimeGreen;
+                        // The command did not work. The port box is green only if the port is
+                        // still open, and red if it is not.
+                        ComPortStatusTextBox.Background = (error == ErrorState.PortNotOpenedError) ? Brushes.Red : Brushes.LimeGreen;
                         ClearDeviceMemoryResultTextBox.Text = ApplicationErrors.GetErrorCodeText(error);
                         ClearDeviceMemoryResultTextBox.Background = Brushes.Red;
                     }
@@ -185,7 +186,7 @@ namespace ZalbeNor
             if (!serialPort.IsOpen)
             {
                 // Reported under ClearDeviceMemory so the code appears in the result box, while
-                // the port box is drawn green.
+                // the port box is drawn red.
                 HandleStateChange(ApplicationState.ClearDeviceMemory, ErrorState.PortNotOpenedError);
                 return;
             }
